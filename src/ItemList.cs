@@ -61,6 +61,7 @@ namespace MiriLia {
 			// 7 pixels wide.
 			m_fontWidth = TextRenderer.MeasureText("MM", m_font).Width - TextRenderer.MeasureText("M", m_font).Width;
 			m_fontHeight = m_font.Height + 1;
+			ItemList_Resize(this, EventArgs.Empty);
 		}
 
 		private void m_timer_Tick(object sender, EventArgs e) {
@@ -411,7 +412,7 @@ namespace MiriLia {
 							SetPos(m_cursorX, m_cursorY + m_lines - 1);
 						} else {
 							SetPos(m_cursorX, vScrollBar.Value + m_lines - 1);
-							vScrollBar.Value = m_items.Count - m_lines;
+							vScrollBar.Value = Math.Max(0, m_items.Count - m_lines);
 						}
 						break;
 					case Keys.Home:
@@ -457,6 +458,8 @@ namespace MiriLia {
 							SetPos(m_cursorX - 1, m_cursorY);
 						}
 						break;
+					default:
+						return base.ProcessDialogKey(keyData);
 				}
 				// The first shifted move anchors the selection at the old column. Any unshifted
 				// move drops it.
@@ -469,9 +472,10 @@ namespace MiriLia {
 					}
 					SetPos(x, m_cursorY);
 				}
+				return true;
 			}
 
-			// Keys are still passed to the base class after being handled here.
+			// Keys the switch does not handle, and all keys on an empty list, go to the base class.
 			return base.ProcessDialogKey(keyData);
 		}
 

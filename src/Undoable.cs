@@ -1,0 +1,6 @@
+namespace MiriLia {
+	public interface Undoable {
+		void StoreUndo();
+		void UpdateModificationCount();
+	}
+}
