@@ -146,6 +146,7 @@ namespace MiriLia {
 				m_cursorX = 0;
 				m_cursorY = 0;
 			} else {
+				if (m_cursorY > items.Count - 1) m_cursorY = items.Count - 1;
 				if (m_cursorX > CurItem.Length) m_cursorX = CurItem.Length;
 			}
 
@@ -520,6 +521,7 @@ namespace MiriLia {
 		}
 
 		public void Paste() {
+			if (m_items.Count == 0) return;
 			string txt = CurItem;
 			if (IsSelected) {
 				txt = txt.Substring(0, SelectionStart) + txt.Substring(SelectionEnd);
@@ -608,7 +610,7 @@ namespace MiriLia {
 				// A double-click selects only when the first click already put the cursor at this
 				// spot. It selects either a run of spaces or a word bounded by spaces or
 				// backslashes.
-				if (e.Clicks == 2 && m_cursorX == cx && m_cursorY == cy && cxClick + 1 <= CurItem.Length) {
+				if (e.Clicks == 2 && m_cursorX == cx && m_cursorY == cy && m_items.Count > 0 && cxClick + 1 <= CurItem.Length) {
 					InvalidateCursor();
 					m_selectionX = cxClick;
 					m_cursorX = cxClick + 1;

@@ -48,7 +48,9 @@ namespace MiriLia {
         }
 
         public void Add(string s) {
-            m_items.Add(s);
+            lock (m_lock) {
+                m_items.Add(s);
+            }
         }
 
         public void UseSubset(bool use) {
@@ -74,7 +76,9 @@ namespace MiriLia {
         }
 
         public void AddSubsetItem(int i) {
-            m_subset.Add(i);
+            lock (m_lock) {
+                m_subset.Add(i);
+            }
         }
 
         public string GetFullListItem(int index) {

@@ -148,6 +148,12 @@ namespace MiriLia {
 			Assert.Equal(40 - page, bar.Value);
 			m_list.Wheel(120);
 			Assert.Equal(40 - 2 * page, bar.Value);
+			Press(Keys.Control | Keys.End);
+			m_items = new SubsetList();
+			m_items.Add("a");
+			m_items.Add("bc");
+			m_list.UpdateItems(m_items, false);
+			Assert.Equal("1:bc#", Mark());
 			m_list.UpdateItems(new SubsetList(), true);
 			Assert.False(bar.Enabled);
 			Assert.Equal(SystemColors.Control, Part<Panel>().BackColor);
@@ -194,6 +200,9 @@ namespace MiriLia {
 			Assert.Equal("1:x#\\zz", Mark());
 			Press(Keys.Control | Keys.A);
 			Assert.Equal("1:#", Mark());
+			m_list.UpdateItems(new SubsetList(), true);
+			Mouse("OnMouseDown", 1, 0, 0);
+			Mouse("OnMouseDown", 2, 0, 0);
 		}
 
 		[Fact]
@@ -222,6 +231,8 @@ namespace MiriLia {
 			Press(Keys.Shift | Keys.End);
 			m_list.Delete();
 			Assert.Equal("b", m_items[0]);
+			m_list.UpdateItems(new SubsetList(), true);
+			m_list.PasteEvent(this, EventArgs.Empty);
 		}
 
 		[Fact]

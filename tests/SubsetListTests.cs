@@ -1,3 +1,4 @@
+using System.Threading;
 using Xunit;
 
 namespace MiriLia {
@@ -53,6 +54,19 @@ namespace MiriLia {
 			Assert.Equal(0, m_list.FullCount);
 			m_list.Add("e");
 			Assert.Equal("e", m_list[0]);
+
+			Thread worker = new Thread(delegate () {
+				for (int i = 0; i < 200000; i++) {
+					m_list.Add("f" + i);
+				}
+			});
+			worker.Start();
+			while (worker.IsAlive) {
+				m_list.Clear();
+				for (int i = 0; i < m_list.Count; i++) {
+					Assert.NotNull(m_list[i]);
+				}
+			}
 		}
 	}
 }
