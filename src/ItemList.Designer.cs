@@ -30,7 +30,7 @@ namespace MiriLia
 			//
 			// label
 			//
-			this.label.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.label.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
 			this.label.BackColor = SystemColors.Control;
 			this.label.Location = new Point(0, 0);
@@ -42,7 +42,7 @@ namespace MiriLia
 			// 
 			// vScrollBar
 			// 
-			this.vScrollBar.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom);
+			this.vScrollBar.Anchor = AnchorStyles.Top | AnchorStyles.Bottom;
 			this.vScrollBar.Location = new Point(0, 0);
 			this.vScrollBar.Name = "vScrollBar";
 			this.vScrollBar.Size = new Size(16, 200);
@@ -51,8 +51,8 @@ namespace MiriLia
 			// 
 			// panel
 			// 
-			this.panel.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom
-						| AnchorStyles.Left | AnchorStyles.Right);
+			this.panel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom
+						| AnchorStyles.Left | AnchorStyles.Right;
 			this.panel.BackColor = SystemColors.Window;
 			this.panel.BorderStyle = BorderStyle.Fixed3D;
 			this.panel.Location = new Point(0, 0);
@@ -65,7 +65,7 @@ namespace MiriLia
 			// 
 			// hScrollBar
 			// 
-			this.hScrollBar.Anchor = (AnchorStyles)(AnchorStyles.Left | AnchorStyles.Right);
+			this.hScrollBar.Anchor = AnchorStyles.Left | AnchorStyles.Right;
 			this.hScrollBar.Location = new Point(0, 0);
 			this.hScrollBar.Name = "hScrollBar";
 			this.hScrollBar.Size = new Size(200, 16);

@@ -11,7 +11,7 @@ namespace MiriLia {
 		private Font m_font;
 		private int m_fontWidth;
 		private int m_fontHeight;
-		private SubsetList m_items = new SubsetList() as SubsetList;
+		private SubsetList m_items = new SubsetList();
 		private Undoable m_undo = null;
 		/// <summary>
 		/// -1 means no line is marked.
@@ -102,7 +102,7 @@ namespace MiriLia {
 						// at visible column 3 is a 1-pixel bar at x=21.
 						bool useFullWidth = m_cursorBlink && (m_cursorX - left) == horizSelectEnd;
 						bool useExactWidth = m_cursorBlink && (m_cursorX - left) == horizSelectStart && !useFullWidth;
-						e.Graphics.FillRectangle(SystemBrushes.Highlight, (int)horizSelectStart * m_fontWidth + (useExactWidth ? 1 : 0), (m_cursorY - top) * m_fontHeight, (horizSelectEnd - horizSelectStart) * m_fontWidth + (useExactWidth ? -1 : useFullWidth ? 1 : 0), m_fontHeight);
+						e.Graphics.FillRectangle(SystemBrushes.Highlight, horizSelectStart * m_fontWidth + (useExactWidth ? 1 : 0), (m_cursorY - top) * m_fontHeight, (horizSelectEnd - horizSelectStart) * m_fontWidth + (useExactWidth ? -1 : useFullWidth ? 1 : 0), m_fontHeight);
 						if (horizSelectEnd > horizSelectStart)
 							TextRenderer.DrawText(e.Graphics, m_items[m_cursorY].Substring(left + horizSelectStart, horizSelectEnd - horizSelectStart), m_font, new Point(horizSelectStart * m_fontWidth, (m_cursorY - top) * m_fontHeight), SystemColors.HighlightText, TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
 					}
@@ -274,9 +274,9 @@ namespace MiriLia {
 			m_cursorY = y;
 			// The row is clamped to the last item, then to zero, so an empty list gives row 0. The
 			// column is clamped to the line length only when a line exists.
-			if (m_cursorY > m_items.Count - 1) m_cursorY = (int)m_items.Count - 1;
+			if (m_cursorY > m_items.Count - 1) m_cursorY = m_items.Count - 1;
 			if (m_cursorY < 0) m_cursorY = 0;
-			if (m_items.Count > 0 && (int)m_cursorX > CurItem.Length) m_cursorX = CurItem.Length;
+			if (m_items.Count > 0 && m_cursorX > CurItem.Length) m_cursorX = CurItem.Length;
 			if (m_cursorX < 0) m_cursorX = 0;
 			InvalidateCursor();
 
