@@ -665,10 +665,10 @@ namespace MiriLia {
     private void ItemList_Layout(object sender, LayoutEventArgs e) {
       int panelWidth = this.Width - vScrollBar.Width;
       int panelHeight = this.Height - hScrollBar.Height;
-      int otherWidth = panelWidth - SystemInformation.Border3DSize.Width * 2;
-      int otherHeight = panelHeight - SystemInformation.Border3DSize.Height * 2;
+      int labelWidth = panelWidth - SystemInformation.Border3DSize.Width * 2;
+      int labelHeight = panelHeight - SystemInformation.Border3DSize.Height * 2;
       // The label height is trimmed to whole lines, the same way m_lines is computed.
-      otherHeight -= (otherHeight % m_fontHeight);
+      labelHeight -= (labelHeight % m_fontHeight);
 
       panel.Location = new Point(0, 0);
       panel.Size = new Size(panelWidth, panelHeight);
@@ -680,7 +680,7 @@ namespace MiriLia {
       vScrollBar.Height = panelHeight;
 
       label.Location = new Point(SystemInformation.Border3DSize.Width, SystemInformation.Border3DSize.Height);
-      label.Size = new Size(otherWidth, otherHeight);
+      label.Size = new Size(labelWidth, labelHeight);
     }
 	}
 }
